@@ -24,57 +24,61 @@ namespace ExternalSharedCFClassLibrary
         internal X509Extensions extensions;
 
         /// <summary>
-        /// Only the first element is examined. Its tag number picks the single field that gets set,
-        /// and every other field stays null. A first element that is not tagged throws on the cast,
-        /// and a tag above 9 sets nothing.
+        /// Every element is tagged, and its tag number picks the field it fills; absent fields
+        /// stay null and a tag above 9 sets nothing. Name and Time are CHOICEs, so their tags are
+        /// explicit; the others are implicit.
         /// </summary>
         public CFCertTemplate(Asn1Sequence aseq)
         {
 
             seq = aseq;
 
-            switch (((Asn1TaggedObject)seq[0]).TagNo)
+            foreach (Asn1Encodable e in seq)
             {
-                case 0: // version
-                    version = (DerInteger)seq[0];
-                    break;
+                Asn1TaggedObject t = (Asn1TaggedObject)e;
+                switch (t.TagNo)
+                {
+                    case 0: // version
+                        version = DerInteger.GetInstance(t, false);
+                        break;
 
-                case 1: //serial Number
-                    serialNumber = (DerInteger)seq[0];
-                    break;
+                    case 1: //serial Number
+                        serialNumber = DerInteger.GetInstance(t, false);
+                        break;
 
-                case 2: //signingAlg
-                    signingAlg = (DerObjectIdentifier)seq[0];
-                    break;
+                    case 2: //signingAlg
+                        signingAlg = AlgorithmIdentifier.GetInstance(t, false).Algorithm;
+                        break;
 
-                case 3: //issuer
-                    issuer = (X509Name)seq[0];
-                    break;
+                    case 3: //issuer
+                        issuer = X509Name.GetInstance(t, true);
+                        break;
 
-                case 4: //Validity
-                    validity = new CFOptionalValidity((Asn1Sequence)seq[0]);
-                    break;
+                    case 4: //Validity
+                        validity = new CFOptionalValidity(Asn1Sequence.GetInstance(t, false));
+                        break;
 
-                case 5: //subject
-                    subject = (X509Name)seq[0];
-                    break;
+                    case 5: //subject
+                        subject = X509Name.GetInstance(t, true);
+                        break;
 
-                case 6: //publicKey
-                    publicKey = (SubjectPublicKeyInfo)seq[0];
-                    break;
+                    case 6: //publicKey
+                        publicKey = SubjectPublicKeyInfo.GetInstance(t, false);
+                        break;
 
-                case 7: //issuerUID
-                    issuerUID = (DerBitString)seq[0];
-                    break;
+                    case 7: //issuerUID
+                        issuerUID = DerBitString.GetInstance(t, false);
+                        break;
 
-                case 8: //subjectUID
-                    subjectUID = (DerBitString)seq[0];
-                    break;
+                    case 8: //subjectUID
+                        subjectUID = DerBitString.GetInstance(t, false);
+                        break;
 
-                case 9: //extensions
-                    extensions = (X509Extensions)seq[0];
-                    break;
+                    case 9: //extensions
+                        extensions = X509Extensions.GetInstance(t, false);
+                        break;
 
+                }
             }
         }
 

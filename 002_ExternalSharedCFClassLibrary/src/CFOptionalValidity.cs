@@ -32,10 +32,10 @@ namespace ExternalSharedCFClassLibrary
                 Asn1TaggedObject to = (Asn1TaggedObject)seq[i];
 
                 if (to.TagNo == 0) // notBefore
-                    notBefore = (Time)seq[i];
+                    notBefore = Time.GetInstance(to, true);
 
                 if (to.TagNo == 1) // notAfter
-                    notAfter = (Time)seq[i];
+                    notAfter = Time.GetInstance(to, true);
             }
         }
         

@@ -610,7 +610,8 @@ namespace ExternalSharedCFClassLibrary
 		internal CFAttributeTypeAndValue regInfo;
 
 		/// <summary>
-		/// All three positions are read, so a message with fewer than three elements throws.
+		/// certReq is required; the optional popo (a tagged CHOICE) and regInfo (a SEQUENCE OF
+		/// AttributeTypeAndValue, of which the first is kept) are read when present.
 		/// </summary>
 		public CFCertReqMsg(Asn1Sequence aseq)
 		{
@@ -619,10 +620,15 @@ namespace ExternalSharedCFClassLibrary
 			// CertReq
 			//
 			certReq = new CFCertRequest((Asn1Sequence) seq[0]);
-			// ProofOfPossession
-			pop = new CFProofOfPossession((Asn1Sequence) seq[1]);
-			// AttributeTypeAndValue Sequence Optional
-			regInfo = new CFAttributeTypeAndValue((Asn1Sequence) seq[2]);
+			for (int i = 1; i < seq.Count; i++)
+			{
+				// ProofOfPossession
+				if (seq[i] is Asn1TaggedObject)
+					pop = new CFProofOfPossession(seq[i]);
+				// AttributeTypeAndValue Sequence Optional
+				else
+					regInfo = new CFAttributeTypeAndValue((Asn1Sequence) ((Asn1Sequence) seq[i])[0]);
+			}
 		}
 		
 		public override Asn1Object ToAsn1Object()
@@ -680,13 +686,13 @@ namespace ExternalSharedCFClassLibrary
 					raVerified = true;
 	break;
 				case 1 :
-					signature = new CFPOPOSigningKey((Asn1Sequence) asn);
+					signature = new CFPOPOSigningKey(Asn1Sequence.GetInstance(o, false));
 	break;
 				case 2 :
-					keyEncipherment = new CFPOPOPrivKey((Asn1Sequence) asn);
+					keyEncipherment = new CFPOPOPrivKey(o.GetObject());
 	break;
 				case 3 :
-					keyAgreement = new CFPOPOPrivKey((Asn1Sequence) asn);
+					keyAgreement = new CFPOPOPrivKey(o.GetObject());
 	break;
 default:
 	break;
@@ -714,15 +720,17 @@ default:
 		public CFPOPOSigningKey(Asn1Sequence aseq)
 		{
 			seq = aseq;
+			int i = 0;
 
-			// POPOSigningKeyInput
-			poposkInput = new CFPOPOSigningKeyInput((Asn1Sequence) seq[0]);
+			// POPOSigningKeyInput [0] Optional
+			if (seq[i] is Asn1TaggedObject)
+				poposkInput = new CFPOPOSigningKeyInput(Asn1Sequence.GetInstance((Asn1TaggedObject) seq[i ++], false));
 
-			// AlgorithmIdentifier
-			algorithmIdentifier = (DerObjectIdentifier) seq[1];
+			// AlgorithmIdentifier, of which the algorithm OID is kept
+			algorithmIdentifier = AlgorithmIdentifier.GetInstance(seq[i ++]).Algorithm;
 
 			// DerBitString
-			signature = (DerBitString) seq[2];
+			signature = (DerBitString) seq[i];
 		}
 		
 		public override Asn1Object ToAsn1Object()
@@ -747,10 +755,10 @@ default:
 
 			// CHOICE
 			// Sender GeneralName or publicKeyMAC PKMACValue
-			senderorMAC = new CFGeneralNamePKMACValue((Asn1Sequence) seq[0]);
+			senderorMAC = new CFGeneralNamePKMACValue(seq[0]);
 
 			// SubjectPublicKeyInfo
-			publicKey = (SubjectPublicKeyInfo) seq[1];
+			publicKey = SubjectPublicKeyInfo.GetInstance(seq[1]);
 		}
 		
 		public override Asn1Object ToAsn1Object()
@@ -772,13 +780,13 @@ default:
 			Asn1Encodable asn
 			)
 		{
-			Asn1TaggedObject o = (Asn1TaggedObject) asn;
-
-			if (o.TagNo == 0)
+			// sender is [0] GeneralName, explicit as GeneralName is a CHOICE; publicKeyMAC is an
+			// untagged SEQUENCE.
+			if (asn is Asn1TaggedObject)
 			{
-				sender = (GeneralName) asn;
+				sender = GeneralName.GetInstance(((Asn1TaggedObject) asn).GetObject());
 			}
-			if (o.TagNo == 0)
+			else
 			{
 				publicKeyMAC = new CFPKMACValue((Asn1Sequence) asn);
 			}

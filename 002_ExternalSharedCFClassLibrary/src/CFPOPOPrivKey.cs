@@ -38,13 +38,13 @@ namespace ExternalSharedCFClassLibrary
             Asn1TaggedObject s = (Asn1TaggedObject)asn;
 
             if (s.TagNo == 0)
-                thisMessage = (DerBitString)asn;
+                thisMessage = DerBitString.GetInstance(s, false);
 
             if (s.TagNo == 1)
-                subsequentMessage = (DerInteger)asn;
+                subsequentMessage = DerInteger.GetInstance(s, false);
 
             if (s.TagNo == 2)
-                dhMAC = (DerBitString)asn;
+                dhMAC = DerBitString.GetInstance(s, false);
         }
 
 

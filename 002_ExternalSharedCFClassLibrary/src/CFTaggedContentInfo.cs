@@ -32,7 +32,7 @@ namespace ExternalSharedCFClassLibrary
 
             bodyPartID = (DerInteger)seq[0];
             // The payload contains data like other structures
-            contentInfo = (ContentInfo)seq[1];
+            contentInfo = ContentInfo.GetInstance(seq[1]);
         }
 
         /// <summary>
