@@ -112,7 +112,7 @@ namespace IxbeTec
 					Hashtable ht = new Hashtable();
 					foreach (DerObjectIdentifier oid in ocspreq.RequestExtensions.GetExtensionOids())
 					{
-						if (oid == OcspObjectIdentifiers.PkixOcspNonce)
+						if (oid.Equals(OcspObjectIdentifiers.PkixOcspNonce))
 							ht.Add(oid, ocspreq.RequestExtensions.GetExtension(oid));
 					}
 					X509Extensions reqExt = new X509Extensions(ht);
