@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # README command 1: builds everything and runs all tests. Starts what the tests need on
-# 127.0.0.1 (Azurite for Azure Storage) and stops it after, by process id.
+# 127.0.0.1 (Azurite for Azure Storage, and wsMeldavel with its stand-ins through start.sh) and
+# stops them after, by process id.
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -10,6 +11,7 @@ PIDS=()
 cleanup() {
     for p in "${PIDS[@]}"; do kill "$p" 2>/dev/null || true; done
     for p in "${PIDS[@]}"; do wait "$p" 2>/dev/null || true; done
+    ./start.sh stop
 }
 trap cleanup EXIT
 
@@ -32,5 +34,7 @@ dotnet build Security.slnx -nologo -v q
     --blobHost 127.0.0.1 --queueHost 127.0.0.1 --tableHost 127.0.0.1 >"$RUN/azurite.log" 2>&1 &
 PIDS+=($!)
 wait_port 10000; wait_port 10001; wait_port 10002
+
+NO_BUILD=1 ./start.sh
 
 dotnet test tests/Security.Tests.csproj --no-build -nologo "$@"

@@ -16,15 +16,15 @@ namespace Security.Tests
         [Fact]
         public void ShardingAndNames()
         {
-            Assert.Equal(4, CDTableHandles.DatabaseShardCount);
+            Assert.Equal(64, CDTableHandles.DatabaseShardCount);
             Assert.False(CDTableHandles.isCloud);
             Assert.NotNull(CDTableHandles.GetTable(FAQItemTableEntryAccess.FAQItemsName, "anything"));
-            Assert.Same(CDTableHandles.GetTable(OCSPTableEntryAccess.OCSPTableName, 3), CDTableHandles.GetTable(OCSPTableEntryAccess.OCSPTableName, 3));
+            Assert.Same(CDTableHandles.GetTable(OCSPTableEntryAccess.OCSPTableName, 63), CDTableHandles.GetTable(OCSPTableEntryAccess.OCSPTableName, 63));
 
             int rsa = CDTableHandles.GetShardID(CDTableHandles.GetCAName("example.org"));
             Assert.Equal(rsa, CDTableHandles.GetShardID(CDTableHandles.GetCAName("example.org", true)));
             Assert.Equal(rsa, CDTableHandles.GetShardID("alice@example.org"));
-            Assert.InRange(rsa, 0, 3);
+            Assert.InRange(rsa, 0, 63);
 
             Assert.Equal(new[] { "alice", "example.org" }, CDTableHandles.GetIDNames("Alice@Example.org"));
             Assert.Equal(new[] { "Web.example.org", "example.org" }, CDTableHandles.GetIDNames("Web.example.org"));
@@ -189,9 +189,10 @@ namespace Security.Tests
             var oids = OIDItemTableEntryAccess.ReadOIDTableEntries();
             Assert.Equal((int)CFOID.CFOidGroup.EKU, oids.Single(o => o.PartitionKey == "1.3.6.1.5.5.7.3.2").OidGroup);
             Assert.Equal("sha256", oids.Single(o => o.PartitionKey == "2.16.840.1.101.3.4.2.1").RowKey);
-            OIDItemTableEntryAccess.CreateOIDTableEntry("1.2.3.4.5", "late", CFOID.CFOidGroup.Policy, null);
+            string late = "1.2.3." + DateTime.UtcNow.Ticks;
+            OIDItemTableEntryAccess.CreateOIDTableEntry(late, "late", CFOID.CFOidGroup.Policy, null);
             Assert.Same(oids, OIDItemTableEntryAccess.ReadOIDTableEntries());
-            Assert.DoesNotContain(oids, o => o.PartitionKey == "1.2.3.4.5");
+            Assert.DoesNotContain(oids, o => o.PartitionKey == late);
         }
     }
 }

@@ -12,6 +12,17 @@ namespace wsMeldavel {
     [DataContract()]
     public class CertificateProfileTableEntry {
 
+        /// <summary>
+        /// The bits of SubjectNameContents: the names the subject of a certificate carries.
+        /// </summary>
+        public class subjectNameContentsValues {
+            public const int mail = 1;
+            public const int dns = 2;
+            public const int ipAddress = 4;
+            public const int uri = 8;
+            public const int upn = 16;
+        }
+
         [DataMember(Name = "Description")]
         public string Description { get; set; }
 

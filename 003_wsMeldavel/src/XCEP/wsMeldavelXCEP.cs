@@ -1,5 +1,4 @@
 using ExternalSharedCFClassLibrary;
-using CDCertificateAuthority;
 using System;
 using System.Diagnostics;
 using System.Net;
