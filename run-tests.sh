@@ -37,4 +37,12 @@ wait_port 10000; wait_port 10001; wait_port 10002
 
 NO_BUILD=1 ./start.sh
 
-dotnet test tests/Security.Tests.csproj --no-build -nologo "$@"
+set +e
+dotnet test tests/Security.Tests.csproj --no-build -nologo "$@" | tee "$RUN/test.log"
+rc=${PIPESTATUS[0]}
+set -e
+summary=$(grep -E "^(Passed|Failed)!" "$RUN/test.log" | tail -1)
+if [ -n "$summary" ]; then
+    echo "$(sed -E 's/.*Passed: +([0-9]+).*/\1/' <<<"$summary") passed, $(sed -E 's/.*Failed: +([0-9]+).*/\1/' <<<"$summary") failed"
+fi
+exit "$rc"

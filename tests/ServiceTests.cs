@@ -6,7 +6,11 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Text;
 using System.Xml;
+using ExternalSharedCFClassLibrary;
 using IxbeTec;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.X509;
 using wsMeldavel.WSTEP;
 using wsMeldavel.XCEP;
 using Xunit;
@@ -108,16 +112,62 @@ namespace Security.Tests
             }
         }
 
-        static SecurityTokenResponse2 Ket(string user)
+        const string Trust = "http://docs.oasis-open.org/ws-sx/ws-trust/200512";
+
+        static SecurityTokenResponse2 Wstep(string user, bool ket, string requestType, byte[] token = null)
         {
             var client = new WSSecurityRequestorClient(Soap, new EndpointAddress(ConfigurationManager.AppSettings["WSTEPURI"]));
             var doc = new XmlDocument();
-            var tokenType = doc.CreateElement("TokenType", "http://docs.oasis-open.org/ws-sx/ws-trust/200512");
-            tokenType.InnerText = "http://schemas.microsoft.com/windows/pki/2009/01/enrollment#KET";
-            var requestType = doc.CreateElement("RequestType", "http://docs.oasis-open.org/ws-sx/ws-trust/200512");
-            requestType.InnerText = "http://schemas.microsoft.com/windows/pki/2009/01/enrollment/QueryKET";
-            var rst = new RequestSecurityToken(new RequestSecurityTokenType { Any = new[] { tokenType, requestType } });
-            return Call(client, user, () => client.ket(rst));
+            var any = new[] { doc.CreateElement("TokenType", Trust), doc.CreateElement("RequestType", Trust),
+                doc.CreateElement("BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd") };
+            any[0].InnerText = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3";
+            any[1].InnerText = requestType;
+            any[2].InnerText = token == null ? "" : Convert.ToBase64String(token);
+            var rst = new RequestSecurityToken(new RequestSecurityTokenType { Any = token == null ? new[] { any[0], any[1] } : any });
+            return Call(client, user, () => ket ? client.ket(rst) : client.wstep(rst));
+        }
+
+        static SecurityTokenResponse2 Ket(string user)
+        {
+            return Wstep(user, true, "http://schemas.microsoft.com/windows/pki/2009/01/enrollment/QueryKET");
+        }
+
+        /// <summary>A CMC request as Windows sends it: PKIData with the template name, in CMS SignedData.</summary>
+        static byte[] CmcRequest(string subject, string template)
+        {
+            var keys = TestPki.NewKeys();
+            var pair = new DerSequence(new DerBmpString("CertificateTemplate"), new DerBmpString(template));
+            var add = new CFCmcAddAttributes(new DerInteger(0), new[] { new DerInteger(1) }, new[] { new CFAttribute(new DerObjectIdentifier("1.3.6.1.4.1.311.13.2.1"), new Asn1Encodable[] { pair }) });
+            var data = new DerSequence(new DerSequence(new CFTaggedAttribute(new DerInteger(2), new[] { add })),
+                new DerSequence(new DerTaggedObject(false, 0, new DerSequence(new DerInteger(1), TestPki.Request(subject, keys)))), new DerSequence(), new DerSequence());
+            var gen = new CmsSignedDataGenerator();
+            gen.AddSigner(keys.Private, TestPki.Certificate(subject, keys), CmsSignedGenerator.DigestSha256);
+            return gen.Generate("1.3.6.1.5.5.7.12.2", new CmsProcessableByteArray(data.GetEncoded()), true).GetEncoded();
+        }
+
+        [Fact]
+        public void WstepEnrolAndPublish()
+        {
+            var any = Wstep("alice", false, Trust + "/Issue", CmcRequest("CN=Alice", "Encryption")).RequestSecurityTokenResponseCollection.RequestSecurityTokenResponse[0].Any;
+            Assert.Equal("Issued", any[1].InnerText);
+            var cert = new X509CertificateParser().ReadCertificate(Convert.FromBase64String(any[3].InnerText));
+            cert.Verify(new X509CertificateParser().ReadCertificate(Served("AIAPrefix", "example.org")).GetPublicKey());
+            Assert.Equal("CN=Alice", cert.SubjectDN.ToString());
+            var cmc = new CmsSignedData(Convert.FromBase64String(any[2].InnerText));
+            var response = new CFPKIResponse((Asn1Sequence)Asn1Object.FromByteArray((byte[])cmc.SignedContent.GetContent()));
+            Assert.Equal(0, response.controlSequence[0].statusInfos[0].CMCStatus.Value.IntValue);
+            Assert.True(Guid.TryParse(any[4].InnerText, out _));
+
+            // the Encryption profile publishes the certificate to the caller's directory entry
+            var ldap = new Novell.Directory.Ldap.LdapConnection();
+            ldap.Connect("127.0.0.1", 3890);
+            var entry = ldap.Read("cn=Alice Example,ou=Users,dc=example,dc=org", new[] { "userCertificate;binary" });
+            Assert.Contains(entry.getAttribute("userCertificate;binary").ByteValueArray,
+                v => ((byte[])(Array)v).SequenceEqual(cert.GetEncoded()));
+
+            // a template the caller may not enrol for, and a request with no template
+            Assert.Throws<FaultException>(() => Wstep("alice", false, Trust + "/Issue", CmcRequest("CN=Alice", "Machine")));
+            Assert.Throws<FaultException>(() => Wstep("alice", false, Trust + "/Issue", CmcRequest("CN=Alice", "")));
         }
 
         [Fact]

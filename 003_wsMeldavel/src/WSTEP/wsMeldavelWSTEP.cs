@@ -244,10 +244,9 @@ namespace wsMeldavel.WSTEP
 
             // Build DispositionMessage
 
-            XmlElement dispMessage = resp.CreateElement("DispositionMessage", "http://docs.oasis-open.org/ws-sx/ws-trust/200512");
+            XmlElement dispMessage = resp.CreateElement("DispositionMessage", "http://schemas.microsoft.com/windows/pki/2009/01/enrollment");
 
-            // The namespace is added as a literal xmlns attribute, on top of the namespace given
-            // to CreateElement.
+            // The literal xmlns attribute repeats the namespace given to CreateElement.
             XmlAttribute at10 = resp.CreateAttribute("xmlns");
             at10.Value = "http://schemas.microsoft.com/windows/pki/2009/01/enrollment";
             dispMessage.Attributes.Append(at10);
@@ -260,7 +259,7 @@ namespace wsMeldavel.WSTEP
 
             // Build RequestedSecurityToken with Security Token from Certificate
 
-            XmlElement reqSecurityToken = resp.CreateElement("BinarySecurityToken", "http://docs.oasis-open.org/ws-sx/ws-trust/200512");
+            XmlElement reqSecurityToken = resp.CreateElement("BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
 
             XmlAttribute at00 = resp.CreateAttribute("xmlns");
             at00.Value = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
