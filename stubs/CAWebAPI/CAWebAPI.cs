@@ -21,7 +21,6 @@ using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
@@ -88,16 +87,8 @@ namespace CAWebAPI
         static void MakeDomain(string domain)
         {
             var ca = new DomainCA { Name = CDTableHandles.GetCAName(domain), Keys = NewKeys() };
-            var gen = new X509V3CertificateGenerator();
-            var name = new X509Name("CN=" + ca.Name);
-            gen.SetSerialNumber(BigInteger.One);
-            gen.SetIssuerDN(name);
-            gen.SetSubjectDN(name);
-            gen.SetNotBefore(DateTime.UtcNow.AddMinutes(-10));
-            gen.SetNotAfter(DateTime.UtcNow.AddYears(5));
-            gen.SetPublicKey(ca.Keys.Public);
-            gen.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
-            ca.Cert = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", ca.Keys.Private));
+            ca.Cert = Sign(ca, new X509Name("CN=" + ca.Name), ca.Keys.Public, 5 * 365,
+                X509Extensions.BasicConstraints, new BasicConstraints(true));
             CAs[domain] = ca;
             Files[FilePath(Setting("AIAPrefix"), ca.Name)] = ca.Cert.GetEncoded();
 
@@ -114,11 +105,15 @@ namespace CAWebAPI
                 P12Utils.GenerateP12(agent, agentKeys, Setting("AgentCertPassword"), new[] { ca.Cert }));
         }
 
+        /// <summary>
+        /// A certificate signed by the CA, or self-signed while the CA has no certificate yet;
+        /// extensions come as pairs of OID and value.
+        /// </summary>
         static X509Certificate Sign(DomainCA ca, X509Name subject, AsymmetricKeyParameter key, int days, params object[] extensions)
         {
             var gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(new BigInteger(64, Random).Add(BigInteger.Two));
-            gen.SetIssuerDN(ca.Cert.SubjectDN);
+            gen.SetSerialNumber(new BigInteger(64, Random).Add(BigInteger.One));
+            gen.SetIssuerDN(ca.Cert == null ? subject : ca.Cert.SubjectDN);
             gen.SetSubjectDN(subject);
             gen.SetNotBefore(DateTime.UtcNow.AddMinutes(-10));
             gen.SetNotAfter(DateTime.UtcNow.AddDays(days));
@@ -222,9 +217,10 @@ namespace CAWebAPI
             var san = new GeneralNames(new GeneralName(target.Contains("@") ? GeneralName.Rfc822Name : GeneralName.DnsName, target));
             var ekus = (profile.EKUOIDs ?? "").Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(o => new DerObjectIdentifier(o)).ToList();
-            var issued = ekus.Count == 0
-                ? Sign(ca, tcr.CertReq.GetCertificationRequestInfo().Subject, tcr.CertReq.GetPublicKey(), profile.CertificateLifeDays, X509Extensions.SubjectAlternativeName, san)
-                : Sign(ca, tcr.CertReq.GetCertificationRequestInfo().Subject, tcr.CertReq.GetPublicKey(), profile.CertificateLifeDays, X509Extensions.SubjectAlternativeName, san, X509Extensions.ExtendedKeyUsage, new ExtendedKeyUsage(ekus));
+            var extensions = new List<object> { X509Extensions.SubjectAlternativeName, san };
+            if (ekus.Count > 0)
+                extensions.AddRange(new object[] { X509Extensions.ExtendedKeyUsage, new ExtendedKeyUsage(ekus) });
+            var issued = Sign(ca, tcr.CertReq.GetCertificationRequestInfo().Subject, tcr.CertReq.GetPublicKey(), profile.CertificateLifeDays, extensions.ToArray());
             string guid = Guid.NewGuid().ToString();
             var result = new wsMeldavel.CFCertificateEnroll(guid, null, null, profileName, false, null, null,
                 Convert.ToBase64String(issued.GetEncoded()), Convert.ToBase64String(CmcResponse(ca, issued, (DerInteger)((Asn1Sequence)tcr.ToAsn1Object())[0])), "Issued", 0);
