@@ -93,7 +93,7 @@ namespace wsMeldavel.WSTEP
                 foreach (CertificateProfileTableEntry pe in WSUtilClass.CachedRespPolicies)
                 {
                     // try and fix public key validation error if encryption key and parameters do not match
-                    if (pe.PartitionKey.CompareTo(certTemplateName) == 0 && (pe.SubjectNameContents & CertificateProfileTableEntry.subjectNameContentsValues.upn) != 0)
+                    if (pe.RowKey.CompareTo(certTemplateName) == 0 && (pe.SubjectNameContents & CertificateProfileTableEntry.subjectNameContentsValues.upn) != 0)
                     {
                         // Every matching entry sets this again. Only the last match decides which
                         // identity sits in slot 4.
@@ -197,8 +197,6 @@ namespace wsMeldavel.WSTEP
                     // handler.
                     string respCert = respJSON.CMCResponse;
 
-                    // Templates are matched on RowKey here, while the UPN check above matches on
-                    // PartitionKey.
                     foreach (CertificateProfileTableEntry pe in WSUtilClass.CachedRespPolicies)
                     {
                         if (certTemplateName.CompareTo(pe.RowKey) == 0 && pe.PublishEncryptionCert)
