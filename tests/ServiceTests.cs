@@ -185,10 +185,11 @@ namespace Security.Tests
             foreach (var (user, template, id) in new[] { ("alice", "Encryption", "alice@example.org"), ("WS01$", "Machine", "ws01.example.org") })
             {
                 var keys = TestPki.NewKeys();
-                var any = Issue(user, template, keys).RequestSecurityTokenResponseCollection.RequestSecurityTokenResponse[0].Any;
+                var rstr = Issue(user, template, keys);
+                var any = rstr.RequestSecurityTokenResponseCollection.RequestSecurityTokenResponse[0].Any;
                 Assert.Equal(new[] { "TokenType", "DispositionMessage", "BinarySecurityToken", "RequestedSecurityToken", "RequestID" }, any.Select(e => e.LocalName));
                 Assert.Equal("Issued", any[1].InnerText);
-                var cert = new X509CertificateParser().ReadCertificate(Convert.FromBase64String(any[3].InnerText));
+                var cert = IssuedCert(rstr);
                 cert.Verify(ca.GetPublicKey());
                 Assert.Equal(keys.Public, cert.GetPublicKey());
                 Assert.Equal(id, SubjectAltName(cert));
