@@ -107,6 +107,8 @@ namespace Security.Tests
             SCEPRequestTableEntryAccess.CreateUpdateSCEPTableEntry(caName, "tx1", "PW", "guid-1", "CN=router");
             var req = SCEPRequestTableEntryAccess.ReadSCEPRequestTableEntry(caName, "tx1");
             Assert.Equal("PW", req.Password);
+            Assert.Equal("guid-1", req.Guid);
+            Assert.Equal("CN=router", req.Subject);
             Assert.True(req.ExpiryDate > DateTime.UtcNow);
             Assert.Null(SCEPRequestTableEntryAccess.ReadSCEPRequestTableEntry(caName, "tx2"));
         }
@@ -133,6 +135,13 @@ namespace Security.Tests
             var back = P12Utils.GetKeysFromP12(P12Utils.GenerateP12(plain, keys, pswd, null), pswd);
             Assert.Equal(keys.Public, back.Public);
             Assert.Equal(keys.Private, back.Private);
+            // with a CA chain the pair is the key's own certificate's, whatever the aliases' order
+            for (int i = 0; i < 16; i++)
+            {
+                var k = TestPki.NewKeys();
+                var c = TestPki.Certificate("CN=P" + i, k, "CN=P12 CA", caKeys, "p" + i + "@example.org");
+                Assert.Equal(k.Public, P12Utils.GetKeysFromP12(P12Utils.GenerateP12(c, k, pswd, new[] { ca }), pswd).Public);
+            }
 
             var tools = new P12Utils();
             tools.GetKeysFromP12(pswd, p12);
@@ -256,6 +265,8 @@ namespace Security.Tests
             var received = QMessagesWorkerClient.GetMessage(settings.Q.GetMessage().AsString);
             Assert.Equal(Verb.GetP12, received.TheMessage);
             Assert.Equal(P12Format.DERCert, ((VELVODEXGetP12Message)received.messageData).Format);
+            new QMessagesWorkerClient(settings).SendQMessages(new CDPKICAMessage(new VELVODEXEndEEntityCertificateEnrollMessage(authz, false, "User", "p10", "c", "i", 3072)));
+            Assert.Equal(3072, ((VELVODEXEndEEntityCertificateEnrollMessage)QMessagesWorkerClient.GetMessage(settings.Q.GetMessage().AsString).messageData).Keylength);
             Assert.Throws<System.Xml.XmlException>(() => QMessagesWorkerClient.GetMessage("not xml"));
         }
 

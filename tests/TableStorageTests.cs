@@ -112,6 +112,9 @@ namespace Security.Tests
             Assert.Equal(new[] { "0b" }, keys(IssuedCertificateTableEntryAccess.ReadBlockIssuedCertificateTableEntry(ca, null, false, null, "BOB@x.org")));
             Assert.Equal(new[] { "1d" }, keys(IssuedCertificateTableEntryAccess.ReadBlockIssuedCertificateTableEntry(ca, null, false, "Machine", null)));
             Assert.Null(IssuedCertificateTableEntryAccess.ReadBlockIssuedCertificateTableEntry(ca, "1d", true, null, null));
+            // 256 live certificates shown one at a time: the block size takes every byte of the count
+            Storage.Put(CARevocationTableEntryAccess.CARevocationTableName, new CARevocationTableEntry(ca) { IssuedCertCount = 260, RevokedCertCount = 4 }, ca);
+            Assert.Equal(new[] { "0a" }, keys(IssuedCertificateTableEntryAccess.ReadBlockIssuedCertificateTableEntry(ca, "0", false, null, null, 1)));
         }
 
         [Fact]

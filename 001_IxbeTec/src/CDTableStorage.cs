@@ -362,14 +362,11 @@ namespace IxbeTec
                 msb = totalCount / (Int64)displayCount;
                 if (msb > 0)
                 {
-                    // Only the lowest byte of msb lands in each position while msb is shifted
-                    // left, so the value fed to the divisor is not msb itself when msb is above
-                    // 255.
                     byte[] bbb = new byte[8];
                     for (int j=0; j<8; j++)
                     {
                         bbb[7 - j] = (byte)((msb) & 0xff);
-                        msb <<= 8;
+                        msb >>= 8;
                     }
                     block = new Org.BouncyCastle.Math.BigInteger(1, bbb);
                     Divisor = bmax.Divide(block);

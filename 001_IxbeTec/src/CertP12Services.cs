@@ -296,13 +296,19 @@ namespace IxbeTec
 			var store = new Pkcs12Store(new System.IO.MemoryStream(p12), pswd.ToCharArray());
 			X509CertificateEntry theEntry = null;
 			AsymmetricKeyEntry theKeys = null;
-			// When several entries exist, the last certificate and last key seen win.
+			// The last key seen wins, paired with the first certificate of its own chain.
 			foreach (string alias in store.Aliases)
 			{
 				if (store.IsCertificateEntry(alias))
-					theEntry = store.GetCertificate(alias);
+				{
+					if (theKeys == null)
+						theEntry = store.GetCertificate(alias);
+				}
 				else
+				{
 					theKeys = store.GetKey(alias);
+					theEntry = store.GetCertificateChain(alias)[0];
+				}
 			}
 			if (theEntry != null && theKeys != null)
 				return new AsymmetricCipherKeyPair(theEntry.Certificate.GetPublicKey(), theKeys.Key);

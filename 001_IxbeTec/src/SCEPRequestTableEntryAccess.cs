@@ -12,17 +12,15 @@ namespace IxbeTec
     {
         public const string SCEPRequestTableName = "SCEPRequest";
        
-        public static SCEPTableEntry ReadSCEPRequestTableEntry(string CAName, string Transaction)
+        public static SCEPRequestTableEntry ReadSCEPRequestTableEntry(string CAName, string Transaction)
         {
             CloudTable table = CDTableHandles.GetTable(SCEPRequestTableName, CAName);
-            // Rows are SCEPRequestTableEntry records but are read as SCEPTableEntry, so only the
-            // shared keys and the matching Password and ExpiryDate columns are filled in.
-            TableQuery<SCEPTableEntry> tq = new TableQuery<SCEPTableEntry>().Where(
+            TableQuery<SCEPRequestTableEntry> tq = new TableQuery<SCEPRequestTableEntry>().Where(
                 TableQuery.CombineFilters(
                     TableQuery.GenerateFilterCondition("PartitionKey", "eq", CAName),
                "and",
                 TableQuery.GenerateFilterCondition("RowKey", "eq", Transaction)));
-            foreach (SCEPTableEntry oc in table.ExecuteQuery(tq))
+            foreach (SCEPRequestTableEntry oc in table.ExecuteQuery(tq))
             {
                 return oc;
             }

@@ -181,8 +181,7 @@ namespace IxbeTec
 			certificateprofilename = acertificateprofilename;
 			p10 = ap10;
 			comment = acomment;
-			// Keylength is always stored as 0 here; the keylength argument is not used.
-			Keylength = 0;
+			Keylength = keylength;
 		}
 	}
 

@@ -48,7 +48,7 @@ namespace IISHost
     {
         static ServiceHost Open(Type service, Type contract, string address)
         {
-            Binding binding = new CustomBinding(new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, Encoding.UTF8), new HttpTransportBindingElement());
+            Binding binding = new CustomBinding(new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, Encoding.UTF8), new HttpTransportBindingElement { HostNameComparisonMode = HostNameComparisonMode.Exact });
             ServiceHost host = new ServiceHost(service);
             host.AddServiceEndpoint(contract, binding, address).Behaviors.Add(new BasicSignIn());
             host.Open();
