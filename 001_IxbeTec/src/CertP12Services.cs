@@ -299,12 +299,7 @@ namespace IxbeTec
 			// The last key seen wins, paired with the first certificate of its own chain.
 			foreach (string alias in store.Aliases)
 			{
-				if (store.IsCertificateEntry(alias))
-				{
-					if (theKeys == null)
-						theEntry = store.GetCertificate(alias);
-				}
-				else
+				if (!store.IsCertificateEntry(alias))
 				{
 					theKeys = store.GetKey(alias);
 					theEntry = store.GetCertificateChain(alias)[0];
