@@ -189,7 +189,13 @@ namespace Security.Tests
             Assert.Equal("ann@x.org", user.EndEntityID);
             Assert.Equal("agent@x.org", user.AgentID);
             Assert.Equal("x.org", user.getSuffix());
-            Assert.Null(new AuthZClass(User("endentityclaim", "a@x.org", "agentidclaim", "agent@y.org")).AgentID);
+            var otherDomain = new AuthZClass(User("endentityclaim", "a@x.org", "agentidclaim", "agent@y.org"));
+            Assert.Null(otherDomain.AgentID);
+            Assert.False(otherDomain.IsAuthorised(true, Verb.RevokeCertificate, null));
+            // an agent claim without an end-entity claim takes no agent and authorises nothing
+            var noEntity = new AuthZClass(User("agentidclaim", "agent@x.org"));
+            Assert.Null(noEntity.AgentID);
+            Assert.False(noEntity.IsAuthorised(true, Verb.ContactDelete, null));
             Assert.Equal("bob@x.org", new AuthZClass(User("endentityclaim", "a@x.org"), "bob@x.org").EndEntityID);
             Assert.Equal("x.org", new AuthZClass("h", "host.x.org", Perm.None, null).getSuffix());
 
@@ -209,6 +215,11 @@ namespace Security.Tests
             var self = new AuthZClass("ann@x.org", "ann@x.org", Perm.None, null) { CertificateProfilePermissions = "grp_" + profile.ToLower() };
             Assert.True(self.IsAuthorised(true, Verb.EndEEntityCertificateEnroll, profile));
             Assert.False(new AuthZClass("ann@x.org", "ann@x.org", Perm.None, null).IsAuthorised(true, Verb.EndEEntityCertificateEnroll, profile));
+            // the group must be a whole role name, and an empty group is no one's
+            var longer = new AuthZClass("ann@x.org", "ann@x.org", Perm.None, null) { CertificateProfilePermissions = "xgrp_" + profile.ToLower() };
+            Assert.False(longer.IsAuthorised(true, Verb.EndEEntityCertificateEnroll, profile));
+            Storage.Put(CertificateProfileTableEntryAccess.CertificateProfilesTableName, new CertificateProfileTableEntry("Global", profile + "e") { EnrollGroup = "" }, "Global");
+            Assert.False(new AuthZClass(User("endentityclaim", "ann@x.org", "agentidclaim", "ann@x.org")).IsAuthorised(true, Verb.EndEEntityCertificateEnroll, profile + "e"));
             var all = new AuthZClass("ann@x.org", "ann@x.org", Perm.None, null) { CertificateProfilePermissions = "request_all" };
             Assert.True(all.IsAuthorised(true, Verb.EndEEntityCertificateEnroll, profile));
             Assert.False(all.IsAuthorised(true, Verb.EndEEntityCertificateEnroll, "ocspsigning"));

@@ -98,6 +98,9 @@ namespace Security.Tests
             Assert.Equal(2, infos[2].failInfo.Value.IntValue);
             Assert.Null(infos[3].failInfo);
             Assert.Equal("waiting", infos[3].statusString.GetString());
+            var bare = new CF_CMCStatusInfo(TestPki.Reparse(Status(CF_CMCStatusInfo.CFCMCStatus.failed, null, 5)));
+            Assert.Null(bare.statusString);
+            Assert.Equal(5, bare.failInfo.Value.IntValue);
             var pair = (Asn1Sequence)parsed.controlSequence[1].AddAttributes[0].Attributes[0].TheValues[0];
             Assert.Equal("Machine", ((DerBmpString)pair[1]).GetString());
             Assert.Empty(parsed.cmsSequence);
@@ -121,7 +124,8 @@ namespace Security.Tests
             var failInfo = new CFExtendedFailInfo(new DerSequence(new DerObjectIdentifier("1.2.9"), new DerInteger(4)));
             Assert.Equal("1.2.9", failInfo.failInfoOID.Id);
 
-            var mac = new CFPKMACValue(new DerSequence(new DerObjectIdentifier("1.2.840.113533.7.66.13"), new DerBitString(new byte[] { 9 })));
+            var mac = new CFPKMACValue(new DerSequence(new AlgorithmIdentifier(new DerObjectIdentifier("1.2.840.113533.7.66.13")), new DerBitString(new byte[] { 9 })));
+            Assert.Equal("1.2.840.113533.7.66.13", mac.algId.Id);
             Assert.Equal(new byte[] { 9 }, mac.value.GetBytes());
 
             var content = new PkcsContentInfo(CmsObjectIdentifiers.Data, new DerOctetString(new byte[] { 1, 2 }));

@@ -13,6 +13,13 @@ namespace Security.Tests
 
         static string Unique(string prefix) { return prefix + Guid.NewGuid().ToString("N").Substring(0, 8); }
 
+        static void AtOnce(int count, Action work)
+        {
+            var threads = Enumerable.Range(0, count).Select(i => new System.Threading.Thread(() => work())).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+        }
+
         [Fact]
         public void ShardingAndNames()
         {
@@ -59,6 +66,15 @@ namespace Security.Tests
             Assert.Equal(name, CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry(null, name.ToUpper()).RowKey);
             Assert.Equal("request_" + later.ToLower(), CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry("Global", later).EnrollGroup);
             Assert.Null(CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry(null, Unique("None")));
+
+            // a CA's own profile, not the Global one of that name nor another CA's
+            string domain = Unique("pd") + ".org", caA = CDTableHandles.GetCAName("a" + domain), caB = CDTableHandles.GetCAName("b" + domain);
+            CertificateProfileTableEntryAccess.CreateModifyCertificateProfileTableEntry(caB, name, "b's", "", false, 0, 1, 1, 0, "", null, null, false, false, false, null, null, false, false);
+            Assert.Equal("b's", CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry(caB, name).Description);
+            string both = Unique("Ca");
+            CertificateProfileTableEntryAccess.CreateModifyCertificateProfileTableEntry(caA, both, "a's", "", false, 0, 1, 1, 0, "", null, null, false, false, false, null, null, false, false);
+            CertificateProfileTableEntryAccess.CreateModifyCertificateProfileTableEntry(caB, both, "b's", "", false, 0, 1, 1, 0, "", null, null, false, false, false, null, null, false, false);
+            Assert.Equal("b's", CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry(caB, both).Description);
         }
 
         [Fact]
@@ -74,6 +90,20 @@ namespace Security.Tests
             var row = CARevocationTableEntryAccess.ReadCARevocationTableEntry(ca);
             Assert.Equal(2, row.IssuedCertCount);
             Assert.Equal(1, row.RevokedCertCount);
+
+            // issuances and revocations at the same time: no serial twice, no count lost
+            string busy = CDTableHandles.GetCAName(Unique("busy") + ".org");
+            var serials = new System.Collections.Concurrent.ConcurrentBag<long>();
+            AtOnce(8, () =>
+            {
+                long n = 0;
+                for (int i = 0; i < 4; i++)
+                    serials.Add(CARevocationTableEntryAccess.IncrementGetIssuedCertCount(busy, 1000, ref n));
+                CARevocationTableEntryAccess.IncrementRevokedCertCount(busy);
+            });
+            Assert.Equal(32, serials.Distinct().Count());
+            var counts = CARevocationTableEntryAccess.ReadCARevocationTableEntry(busy);
+            Assert.True(counts.IssuedCertCount >= 32 && counts.RevokedCertCount >= 8);
 
             // next CRL time: now when the CA has no row, set only on an existing row
             string none = CDTableHandles.GetCAName(Unique("none") + ".org");
@@ -196,6 +226,11 @@ namespace Security.Tests
             OIDItemTableEntryAccess.CreateOIDTableEntry(late, "late", CFOID.CFOidGroup.Policy, null);
             Assert.Same(oids, OIDItemTableEntryAccess.ReadOIDTableEntries());
             Assert.DoesNotContain(oids, o => o.PartitionKey == late);
+            // first loads at the same time in a new process each get the whole list
+            typeof(OIDItemTableEntryAccess).GetField("OIDs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            var loads = new System.Collections.Concurrent.ConcurrentBag<List<OIDTableEntry>>();
+            AtOnce(4, () => loads.Add(OIDItemTableEntryAccess.ReadOIDTableEntries().ToList()));
+            Assert.All(loads, l => Assert.Contains(l, o => o.PartitionKey == "2.16.840.1.101.3.4.2.1"));
         }
     }
 }

@@ -170,9 +170,9 @@ namespace IxbeTec
                     string s = c.Value.ToLower();
                     char[] delimiterChars = { '@' };
                     string[] domainAgent = s.Split(delimiterChars);
-                    // Without an endentity claim, EndEntityID is still null here and this Split
-                    // throws.
-                    string[] domainEndEntity = this.EndEntityID.Split(delimiterChars);
+                    // Without an endentity claim there is no domain to match, so the agent is not
+                    // taken.
+                    string[] domainEndEntity = (this.EndEntityID ?? "").Split(delimiterChars);
                     // allowed to act as another entity in the same domain
                     if (domainAgent.Length == 2 && domainEndEntity.Length == 2 && domainAgent[1] == domainEndEntity[1])
                         AgentID = s;
@@ -208,6 +208,9 @@ namespace IxbeTec
 
         public bool IsAuthorised(Boolean ExternalMessage, CDPKICAMessage.VELVODEXMessageVerb theVerb, string CertProfile)
         {
+            // Without an agent taken from the claims nobody acts, so nothing is authorised.
+            if (this.AgentID == null)
+                return false;
 
             // Acting for someone else needs both the same domain and the OnBehalf flag. The target
             // domain is the part after '@', or else after the first '.'. For "a.example.com" that
@@ -273,11 +276,11 @@ namespace IxbeTec
                     }
                     CertificateProfileTableEntry cpte =
                         CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry("Global", CertProfile);
-                    // This is a substring match on the permission string, so a group name that is
-                    // contained in another role name also matches. An empty EnrollGroup always
-                    // matches.
-                    if (this.CertificateProfilePermissions.IndexOf("request_all")>=0 ||
-                        (cpte != null && (this.CertificateProfilePermissions.IndexOf(cpte.EnrollGroup) >=0 )))
+                    // The permission string holds role names between spaces; a role must equal
+                    // the EnrollGroup as a whole.
+                    string[] roles = this.CertificateProfilePermissions.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (Array.IndexOf(roles, "request_all")>=0 ||
+                        (cpte != null && (Array.IndexOf(roles, cpte.EnrollGroup) >=0 )))
                         return true;
                     break;
                 case CDPKICAMessage.VELVODEXMessageVerb.ContactEncryptionCertEnroll:

@@ -52,11 +52,10 @@ namespace IxbeTec {
 			// crlPartSize of zero throws DivideByZeroException.
 			crlNumber = caent.IssuedCertCount  / crlPartSize;
 
-			// write back the changes
-			TableOperation opp = TableOperation.InsertOrReplace(caent);
-			// InsertOrReplace writes the whole entity back. NextCRLDate and RevokedCertCount are
-			// stored exactly as they were read, together with the new count.
-			table.Execute(opp);
+			// write back the changes. The whole entity is written, but only while the row is still
+			// as read; when another writer came first, the count is read and incremented again.
+			if (!WriteIfUnchanged(table, caent))
+				return IncrementGetIssuedCertCount(CA_ID, crlPartSize, ref crlNumber);
 
 			// The returned count is the serial for the new certificate. It must be read from the
 			// entity written above, not re-queried.
@@ -77,14 +76,31 @@ namespace IxbeTec {
 			}
 
 			// As with issued counts, the row is created on first use and the whole entity is
-			// written back.
+			// written back while the row is still as read.
 			caent.RevokedCertCount += 1;
 
 			// write back the changes
-			TableOperation opp = TableOperation.InsertOrReplace(caent);
-			table.Execute(opp);
+			if (!WriteIfUnchanged(table, caent))
+				return IncrementRevokedCertCount(CA_ID);
 
 			return caent.RevokedCertCount;
+		}
+
+		// Inserts a new row, or replaces a read one only if its ETag still matches; false when
+		// another writer created or changed the row in between. A write that landed but whose
+		// answer was lost is retried by the client and then reads as a conflict too, so a count
+		// may be skipped but never handed out twice.
+		static bool WriteIfUnchanged(CloudTable table, CARevocationTableEntry caent)
+		{
+			try
+			{
+				table.Execute(caent.ETag == null ? TableOperation.Insert(caent) : TableOperation.Replace(caent));
+				return true;
+			}
+			catch (StorageException e) when (e.RequestInformation.HttpStatusCode == 409 || e.RequestInformation.HttpStatusCode == 412)
+			{
+				return false;
+			}
 		}
 
 		public static DateTime GetNextCRLTime(string CA_ID)
@@ -114,8 +130,8 @@ namespace IxbeTec {
 			foreach (CARevocationTableEntry e in table.ExecuteQuery(query))
 			{
 				e.NextCRLDate = newtim;
-				TableOperation opp = TableOperation.InsertOrReplace(e);
-				table.Execute(opp);
+				if (!WriteIfUnchanged(table, e))
+					SetNextCRLTime(CA_ID, newtim);
 				return;
 			}
 		}
@@ -294,10 +310,10 @@ namespace IxbeTec {
 				CAID = "Global";
 			
 				CloudTable table = CDTableHandles.GetTable(CertificateProfilesTableName, CAID);
-			// The cache is searched whatever CAID is, and the name match ignores case. The table
-			// query below it matches the exact case and filters on RowKey only, so it can return a
-			// row from any partition. certProfile must not be null while the cache is live.
-			if (cacheTimeout > DateTime.UtcNow && mycachedresults != null)
+			// The cache holds the Global profiles only, and its name match ignores case. The table
+			// query below it matches the exact case within the CA's partition. certProfile must
+			// not be null while the cache is live.
+			if (CAID == "Global" && cacheTimeout > DateTime.UtcNow && mycachedresults != null)
 			{
 				foreach (CertificateProfileTableEntry f in mycachedresults)
 				{
@@ -308,7 +324,8 @@ namespace IxbeTec {
 				}
 			}
 
-			TableQuery<CertificateProfileTableEntry> query = new TableQuery<CertificateProfileTableEntry>().Where(TableQuery.GenerateFilterCondition("RowKey", QueryComparisons.Equal, certProfile));
+			TableQuery<CertificateProfileTableEntry> query = new TableQuery<CertificateProfileTableEntry>().Where(TableQuery.CombineFilters(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, CAID), TableOperators.And,
+				TableQuery.GenerateFilterCondition("RowKey", QueryComparisons.Equal, certProfile)));
 
 			foreach (CertificateProfileTableEntry e in table.ExecuteQuery(query))
 			{

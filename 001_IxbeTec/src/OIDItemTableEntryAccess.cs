@@ -15,18 +15,20 @@ namespace IxbeTec
         public static List<OIDTableEntry> ReadOIDTableEntries()
         {
             CloudTable table = CDTableHandles.GetTable(OIDTableName, 0);
-            // Loaded once per process; later writes are not reflected, and concurrent first calls
-            // can both load the list.
-            if (OIDs == null)
+            // Loaded once per process; later writes are not reflected. The list is filled before
+            // it is shared, so concurrent first calls each get a whole list.
+            List<OIDTableEntry> oids = OIDs;
+            if (oids == null)
             {
-                OIDs = new List<OIDTableEntry>();
+                oids = new List<OIDTableEntry>();
                 TableQuery<OIDTableEntry> tq = new TableQuery<OIDTableEntry>();
                 foreach (OIDTableEntry oc in table.ExecuteQuery(tq))
                 {
-                    OIDs.Add(oc);
+                    oids.Add(oc);
                 }
+                OIDs = oids;
             }
-            return OIDs;
+            return oids;
         }
 
         public static void CreateOIDTableEntry(string oid, string name,CFOID.CFOidGroup oidgroup, string description)

@@ -56,13 +56,16 @@ namespace IxbeTec
         }
 
         /// <summary>
-        /// Sorts newest first. Never returns 0, so equal dates have no stable order, and the
-        /// argument must be a P12Entry or the cast throws.
+        /// Sorts newest first; equal dates compare as 0. The argument must be a P12Entry or the
+        /// cast throws.
         /// </summary>
         public int CompareTo(Object a)
         {
             if (((P12Entry)a).IssueDate < IssueDate) {
                 return -1;
+            }
+            if (((P12Entry)a).IssueDate == IssueDate) {
+                return 0;
             }
             return 1;
         }

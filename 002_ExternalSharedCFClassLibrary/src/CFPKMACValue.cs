@@ -1,5 +1,6 @@
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Utilities;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Utilities;
 
 
@@ -22,14 +23,15 @@ namespace ExternalSharedCFClassLibrary
         internal DerBitString value;
 
         /// <summary>
-        /// Expects at least two elements: an object identifier, then a bit string. A shorter
-        /// sequence throws when indexed, and other element types throw on the cast.
+        /// Expects at least two elements: an algorithm identifier, of which the algorithm OID is
+        /// kept, then a bit string. A shorter sequence throws when indexed, and other element
+        /// types throw on the cast.
         /// </summary>
         public CFPKMACValue(Asn1Sequence aseq)
         {
             seq = aseq;
 
-            algId = (DerObjectIdentifier)seq[0];
+            algId = AlgorithmIdentifier.GetInstance(seq[0]).Algorithm;
             value = (DerBitString)seq[1];
 
         }

@@ -86,8 +86,8 @@ namespace ExternalSharedCFClassLibrary
                 bodyList[i] = (DerInteger)s[i];
             }
 
-            // A third element is always read as the UTF8 status string.
-            if (seq.Count > ch)
+            // A UTF8 string in third place is the status string; otherwise otherInfo follows.
+            if (seq.Count > ch && seq[ch] is DerUtf8String)
             {
                 statusString = (DerUtf8String)seq[ch++];
             }

@@ -294,8 +294,8 @@ namespace wsMeldavel {
                 int policyOID = FindOID(oids, (uint) CFOID.OidGroup.EnrolmentObject, p.RowKey, null);
                 if (policyOID < 0)
                     continue;
-                string perms = authz == null ? null : authz.CertificateProfilePermissions;
-                bool enroll = perms != null && (perms.IndexOf("request_all") >= 0 || (p.EnrollGroup != null && perms.IndexOf(p.EnrollGroup) >= 0));
+                string[] perms = authz == null || authz.CertificateProfilePermissions == null ? new string[0] : authz.CertificateProfilePermissions.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                bool enroll = perms.Contains("request_all") || perms.Contains(p.EnrollGroup);
 
                 Attributes a = new Attributes();
                 a.commonName = p.RowKey;

@@ -198,9 +198,9 @@ namespace CAWebAPI
         {
             string profileName = req.QueryString["CertProfile"], target = req.QueryString["TargetId"];
             var profile = Profiles.FirstOrDefault(p => p.RowKey == profileName);
-            string perms = authz.CertificateProfilePermissions;
+            string[] perms = authz.CertificateProfilePermissions.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (profile == null || target != authz.EndEntityID ||
-                !(perms.IndexOf("request_all") >= 0 || perms.IndexOf(profile.EnrollGroup) >= 0))
+                !(perms.Contains("request_all") || perms.Contains(profile.EnrollGroup)))
             {
                 Reply(resp, 403, new byte[0], "text/plain");
                 return;

@@ -192,9 +192,10 @@ namespace wsMeldavel.WSTEP
                         }
                     }
 
-                    // If all 20 polls pass without a certificate, respJSON may be null here and
-                    // this line throws. The result is then caught and rethrown by the outer
-                    // handler.
+                    // Still no certificate after all 20 polls: the enrolment fails, and the outer
+                    // handler logs and rethrows.
+                    if (respJSON == null || respJSON.Cert == null)
+                        throw new Exception("Certificate not issued after 20 polls " + sGuid);
                     string respCert = respJSON.CMCResponse;
 
                     foreach (CertificateProfileTableEntry pe in WSUtilClass.CachedRespPolicies)
