@@ -38,7 +38,9 @@ wait_port 10000; wait_port 10001; wait_port 10002
 NO_BUILD=1 ./start.sh
 
 set +e
-dotnet test tests/Security.Tests.csproj --no-build -nologo "$@" | tee "$RUN/test.log"
+# The tests run on one CPU: on several, Mono's HTTP client now and then reports a request that
+# reached Azurite as failed, and the storage client's resend of a delete or conditional write fails.
+taskset -c 0 dotnet test tests/Security.Tests.csproj --no-build -nologo "$@" | tee "$RUN/test.log"
 rc=${PIPESTATUS[0]}
 set -e
 summary=$(grep -E "^(Passed|Failed)!" "$RUN/test.log" | tail -1)

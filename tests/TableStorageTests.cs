@@ -15,7 +15,8 @@ namespace Security.Tests
 
         static void AtOnce(int count, Action work)
         {
-            var threads = Enumerable.Range(0, count).Select(i => new System.Threading.Thread(() => work())).ToList();
+            var start = new System.Threading.Barrier(count);
+            var threads = Enumerable.Range(0, count).Select(i => new System.Threading.Thread(() => { start.SignalAndWait(); work(); })).ToList();
             threads.ForEach(t => t.Start());
             threads.ForEach(t => t.Join());
         }
