@@ -124,10 +124,6 @@ namespace Security.Tests
             var failInfo = new CFExtendedFailInfo(new DerSequence(new DerObjectIdentifier("1.2.9"), new DerInteger(4)));
             Assert.Equal("1.2.9", failInfo.failInfoOID.Id);
 
-            var mac = new CFPKMACValue(new DerSequence(new AlgorithmIdentifier(new DerObjectIdentifier("1.2.840.113533.7.66.13")), new DerBitString(new byte[] { 9 })));
-            Assert.Equal("1.2.840.113533.7.66.13", mac.algId.Id);
-            Assert.Equal(new byte[] { 9 }, mac.value.GetBytes());
-
             var content = new PkcsContentInfo(CmsObjectIdentifiers.Data, new DerOctetString(new byte[] { 1, 2 }));
             var tci = new CFTaggedContentInfo(TestPki.Reparse(new DerSequence(new DerInteger(8), content)));
             Assert.Equal(CmsObjectIdentifiers.Data, tci.contentInfo.ContentType);
@@ -197,6 +193,15 @@ namespace Security.Tests
             Assert.Equal("bob@example.com", input.senderorMAC.sender.Name.ToString());
             Assert.Null(input.senderorMAC.publicKeyMAC);
             Assert.Equal(keys.Public, PublicKeyFactory.CreateKey(input.publicKey));
+
+            // the MAC alternative of the signing key input, and a key-encipherment proof
+            var pkmac = new PKMacValue(new AlgorithmIdentifier(new DerObjectIdentifier("1.2.840.113533.7.66.13")), new DerBitString(new byte[] { 9 }));
+            var mac = new CFPOPOSigningKeyInput(TestPki.Reparse(new PopoSigningKeyInput(pkmac, SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(keys.Public)))).senderorMAC;
+            Assert.Null(mac.sender);
+            Assert.Equal("1.2.840.113533.7.66.13", mac.publicKeyMAC.algId.Id);
+            Assert.Equal(new byte[] { 9 }, mac.publicKeyMAC.value.GetBytes());
+            var encipherment = new CFProofOfPossession(Asn1Object.FromByteArray(new DerTaggedObject(true, 2, new DerTaggedObject(false, 1, new DerInteger(0))).GetEncoded()));
+            Assert.Equal(0, encipherment.keyEncipherment.subsequentMessage.Value.IntValue);
         }
     }
 }
