@@ -206,6 +206,16 @@ namespace IxbeTec
             return false;
         }
 
+        /// <summary>
+        /// The permission string holds role names between spaces; a caller holds a profile's
+        /// enrol group when one role is "request_all" or equals the group as a whole.
+        /// </summary>
+        public bool HoldsEnrollGroup(string enrollGroup)
+        {
+            string[] roles = (CertificateProfilePermissions ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            return Array.IndexOf(roles, "request_all") >= 0 || Array.IndexOf(roles, enrollGroup) >= 0;
+        }
+
         public bool IsAuthorised(Boolean ExternalMessage, CDPKICAMessage.VELVODEXMessageVerb theVerb, string CertProfile)
         {
             // Without an agent taken from the claims nobody acts, so nothing is authorised.
@@ -276,11 +286,7 @@ namespace IxbeTec
                     }
                     CertificateProfileTableEntry cpte =
                         CertificateProfileTableEntryAccess.ReadCertificateProfileTableEntry("Global", CertProfile);
-                    // The permission string holds role names between spaces; a role must equal
-                    // the EnrollGroup as a whole.
-                    string[] roles = this.CertificateProfilePermissions.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (Array.IndexOf(roles, "request_all")>=0 ||
-                        (cpte != null && (Array.IndexOf(roles, cpte.EnrollGroup) >=0 )))
+                    if (HoldsEnrollGroup(cpte == null ? null : cpte.EnrollGroup))
                         return true;
                     break;
                 case CDPKICAMessage.VELVODEXMessageVerb.ContactEncryptionCertEnroll:

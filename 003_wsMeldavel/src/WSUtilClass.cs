@@ -294,8 +294,7 @@ namespace wsMeldavel {
                 int policyOID = FindOID(oids, (uint) CFOID.OidGroup.EnrolmentObject, p.RowKey, null);
                 if (policyOID < 0)
                     continue;
-                string[] perms = authz == null || authz.CertificateProfilePermissions == null ? new string[0] : authz.CertificateProfilePermissions.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                bool enroll = perms.Contains("request_all") || perms.Contains(p.EnrollGroup);
+                bool enroll = authz != null && authz.HoldsEnrollGroup(p.EnrollGroup);
 
                 Attributes a = new Attributes();
                 a.commonName = p.RowKey;

@@ -198,9 +198,7 @@ namespace CAWebAPI
         {
             string profileName = req.QueryString["CertProfile"], target = req.QueryString["TargetId"];
             var profile = Profiles.FirstOrDefault(p => p.RowKey == profileName);
-            string[] perms = authz.CertificateProfilePermissions.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (profile == null || target != authz.EndEntityID ||
-                !(perms.Contains("request_all") || perms.Contains(profile.EnrollGroup)))
+            if (profile == null || target != authz.EndEntityID || !authz.HoldsEnrollGroup(profile.EnrollGroup))
             {
                 Reply(resp, 403, new byte[0], "text/plain");
                 return;
